@@ -327,6 +327,7 @@ public class UI : MonoBehaviour
             }
             else if (buttonName.Equals("ExitButton"))
             {
+                Application.Quit();
             }
         }
         else if (currentScreen.Equals("Offline"))
