@@ -38,7 +38,7 @@ public class PlayerController : MonoBehaviour
             option3 = player.GetButtonDown("Option3");
             option4 = player.GetButtonDown("Option4");
         }
-        else if(UI.instance.currentScreen.Equals("OfflineGame"))
+        else if(UI.instance.currentScreen.Equals("OfflineMatch"))
         {
             option1 = player.GetButtonDown("Option1");
             option2 = player.GetButtonDown("Option2");
@@ -71,7 +71,7 @@ public class PlayerController : MonoBehaviour
                 Debug.Log("Botão A pressionado no player: " + player.name);
             }            
         }
-        else if(UI.instance.currentScreen.Equals("OfflineGame"))
+        else if(UI.instance.currentScreen.Equals("OfflineMatch"))
         {
             // The else-if chain sends at most one answer per frame, with the lowest option winning
             // a tie. GetButtonDown fires only on the press frame, so holding a button doesn't
