@@ -25,7 +25,14 @@ sealed class Game : IDisposable
     public string Output { get { lock (output) return output.ToString(); } }
 
     /// <summary>The last screen printed, and what was printed after it.</summary>
-    public string Screen => Output[Math.Max(0, Output.LastIndexOf("=========="))..];
+    public string Screen
+    {
+        get
+        {
+            string printed = Output;
+            return printed[Math.Max(0, printed.LastIndexOf("=========="))..];
+        }
+    }
 
     public void Type(params string[] lines)
     {
