@@ -14,14 +14,16 @@ public class PlayerController : MonoBehaviour
 
     void Awake()
     {
-        // Looked up once, so changing playerId after Awake has no effect.
-        player = ReInput.players.GetPlayer(playerId);
+        // Looked up once Rewired is initialized, so changing playerId after that has no effect.
+        if(ReInput.isReady) player = ReInput.players.GetPlayer(playerId);
     }
 
     void Update()
     {
         // Skips frames until Rewired is initialized or when no player matches playerId.
-        if(!ReInput.isReady || player == null) return;
+        if(!ReInput.isReady) return;
+        if(player == null) player = ReInput.players.GetPlayer(playerId);
+        if(player == null) return;
 
         GetInput();
         ProcessInput();
