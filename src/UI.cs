@@ -297,7 +297,7 @@ public class UI : MonoBehaviour
         // Note: for single selection: (m_ListView.selectedItem as <your row item type>)
         var selectedRow = matchesListView.selectedItem as ListViewMatch;
 
-        if (selectedRow != null)
+        if (selectedRow != null && Guid.TryParse(selectedRow.Id, out _))
         {
             selectedMatch = selectedRow.Id;
             multiplayerContainer.Q<Button>("EnterButton").SetEnabled(true);

@@ -66,11 +66,10 @@ public class OnlineTests : IDisposable
         Game game = Player();
         Assert.Contains("0: Não há partidas criadas no momento |  | ", game.Screen);
         Assert.Contains("[EnterButton] Entrar (disabled)", game.Screen);
+        // The placeholder row can't be joined.
         game.Type("select 0", "click EnterButton");
-        WaitForServerLog("Join", 1);
-        game.Type("select 5");
-        game.WaitFor("[EnterButton] Entrar (disabled)");
-        Assert.Contains("MultiplayerContainer", game.Screen);
+        game.WaitUntil(() => game.Output.Contains("? click EnterButton"));
+        Assert.Contains("[EnterButton] Entrar (disabled)", game.Screen);
         game.Type("click BackButton");
         game.WaitFor("MainContainer");
     }
