@@ -107,7 +107,7 @@ public class UI : MonoBehaviour
 
     public void ChoosenAnswer(int playerId, int optionId)
     {
-        if (acceptingAnswers)
+        if (acceptingAnswers && PlayersAssignment.instance.playersMap.Any(player => player.PlayerId.Equals(playerId)))
         {
             acceptingAnswers = false; // para o answer nao rodar 2x
             bool answerWasCorrect = currentQuestion.CorrectOption.Equals(optionId);

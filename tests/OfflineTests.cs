@@ -87,7 +87,8 @@ public class OfflineTests
         using var game = Lobby(0, 1);
         game.Type("click StartButton");
         Question question = Shown(game.WaitFor("MatchContainer"));
-        game.Type($"press 1 Option{question.CorrectOption}", $"press 0 Option{question.CorrectOption}");
+        // Pad 5 never joined, so its answer is ignored and pad 1 answers first.
+        game.Type($"press 5 Option{question.CorrectOption}", $"press 1 Option{question.CorrectOption}", $"press 0 Option{question.CorrectOption}");
         game.WaitUntil(() => game.Output.Contains("PlayerId do Controller: 0"));
         string screen = game.Screen;
         Assert.Contains($"{question.Options[question.CorrectOption - 1].OptionText} (Player 2) (green)", screen);
